@@ -1,0 +1,79 @@
+using System.IO.Ports;
+using NORDETRA.Utilities;
+using NORDETRA.Enumerations;
+
+namespace NORDETRA.IO.Devices
+{
+    public partial class VerifonePinPadVx805 : PinPadBase
+    {
+        #region DUPT METHODS
+
+        // Requests a PIN
+        internal void DukptPinRequest(ref string pin, ref string ksn, int timeoutSecs, string PAN, int minLength, int maxLength, bool allowNullPin, string message1, string message2, string processingMessage = "Processing")
+        {
+			string readPin = string.Empty;
+			string readKSN = string.Empty;
+            SendCancelMsg();
+
+            byte[] ebuff = null;
+			byte[] pBuff = null;
+
+            if (minLength == 0)
+			{
+				allowNullPin = true;
+			}
+			if (minLength < 4)
+			{
+				minLength = 4;
+			}
+			if (minLength > 12)
+			{
+				minLength = 12;
+
+			}
+			if (maxLength < minLength)
+			{
+				maxLength = minLength;
+			}
+			if (maxLength > 12)
+			{
+				maxLength = 12;
+			}
+
+            bool bRC;
+
+            bool bTimeout = false;
+            bRC = GetPin_Z62(timeoutSecs, PAN, minLength, maxLength, allowNullPin, message1, message2, processingMessage, ref pBuff, ref ebuff, ref bTimeout);
+
+            if (bRC == true)
+            {
+                readKSN = Vx805Msg.BytesToAsciiString(pBuff, 0, pBuff.Length);
+
+                if (readKSN.Length != KeySerialNumberLength)
+                {
+                    if (readKSN.Length < KeySerialNumberLength)
+                    {
+                        readKSN = new string('F', KeySerialNumberLength - readKSN.Length) + readKSN;
+                    }
+                    else
+                    {
+                        readKSN = ksn.Substring(readKSN.Length - KeySerialNumberLength);
+                    }
+                }
+
+                readPin = Vx805Msg.BytesToAsciiString(ebuff, 0, ebuff.Length);
+            }
+			else if (pBuff != null && pBuff.Length > 0)
+			{
+                readKSN = Vx805Msg.BytesToAsciiString(pBuff, 0, pBuff.Length);
+            }
+            SendCancelMsg();
+            SetZ8IdlePromptDefaultValues();
+
+			pin = readPin;
+			ksn = readKSN;
+        }//end of "DukptPinRequest"
+
+        #endregion
+    }
+}
