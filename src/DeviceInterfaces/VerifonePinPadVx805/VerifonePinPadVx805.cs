@@ -961,6 +961,8 @@ namespace NORDETRA.IO.Devices
                             foreach (string IApp in strArray)
                             {
                                 LogOrRaiseEvent(string.Format("Code {0} - {1}", IApp.Substring(0, 2), IApp.Substring(2)));
+                                if (IApp.Substring(0, 2) == "10")
+                                    SN = IApp.Substring(2);
                             }
                             break;
                         }
@@ -996,6 +998,8 @@ namespace NORDETRA.IO.Devices
 
             bool ErrorCode = false;
             ErrorCode = OpenPort(ComPort);
+            if (ErrorCode)
+                ComPort = LastKnownGoodCOMPort;
 
             return ErrorCode;
         }
