@@ -15,8 +15,8 @@ namespace Stubs
 {
     public sealed class Vx805Pad : IDisposable
     {
-        /// <summary>The test key (double-length TDES) that every PIN block is encrypted under.</summary>
-        public static readonly byte[] TestKey = Convert.FromHexString("0123456789ABCDEFFEDCBA9876543210");
+        /// <summary>The test key that every PIN block is encrypted under: double-length TDES, written as K1 K2 K1.</summary>
+        public static readonly byte[] TestKey = Convert.FromHexString("0123456789ABCDEF" + "FEDCBA9876543210" + "0123456789ABCDEF");
         public const string SerialNumber = "805-00123456";
 
         private const byte STX = 0x02, ETX = 0x03, ACK = 0x06, NAK = 0x15, SI = 0x0F, SO = 0x0E;
