@@ -27,6 +27,15 @@ namespace NORDETRA.IO.Devices.Tests
         }
 
         [Fact]
+        public void TheTestRunIsInTheConsoleSession()
+        {
+            using var pad = new VerifonePinPadVx805();
+
+            Assert.True(pad.IsRunningLocally());
+            Assert.Equal("", pad.TerminalServerClientName());
+        }
+
+        [Fact]
         public void MessageLRCIsTheXorOfTheBytesAfterTheStartByte()
         {
             var msg = new VerifonePinPadVx805.Vx805Msg(VerifonePinPadVx805.STX);
