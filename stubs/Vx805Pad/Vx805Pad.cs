@@ -19,7 +19,7 @@ namespace Stubs
         public static readonly byte[] TestKey = Convert.FromHexString("0123456789ABCDEF" + "FEDCBA9876543210" + "0123456789ABCDEF");
         public const string SerialNumber = "805-00123456";
 
-        private const byte STX = 0x02, ETX = 0x03, ACK = 0x06, NAK = 0x15, SI = 0x0F, SO = 0x0E;
+        private const byte STX = 0x02, ETX = 0x03, EOT = 0x04, ACK = 0x06, NAK = 0x15, SI = 0x0F, SO = 0x0E;
         private const char FS = (char)0x1C;
         private const int O_RDWR = 2, O_NOCTTY = 0x100;
 
@@ -36,6 +36,9 @@ namespace Stubs
 
         /// <summary>The last PIN request (Z62) received, as its text.</summary>
         public string LastZ62 { get; private set; }
+
+        /// <summary>When set, the pad answers the version and serial number requests with EOT alone.</summary>
+        public bool AnswersVersionAndSerialNumberWithEOT { get; set; }
 
         public Vx805Pad(string name)
         {
@@ -115,7 +118,11 @@ namespace Stubs
 
         private void Answer(string msg)
         {
-            if (msg.StartsWith("M01"))
+            if (AnswersVersionAndSerialNumberWithEOT && (msg.StartsWith("M01") || msg.StartsWith("S95" + FS)))
+            {
+                Write(EOT);
+            }
+            else if (msg.StartsWith("M01"))
             {
                 Reply("M01" + "VX805-OS 1.0" + FS + "CAM 1.0");
             }

@@ -26,6 +26,24 @@ namespace NORDETRA.IO.Devices.Tests
         }
 
         [Fact]
+        public void InitConnectsToAPadThatAnswersTheVersionAndSerialNumberWithEOT()
+        {
+            using var plugin = new VerifonePinPadVx805();
+            fixture.Pad.AnswersVersionAndSerialNumberWithEOT = true;
+            try
+            {
+                IPINInitResponse response = plugin.Init(new PINInitRequest(fixture.Pad.PortName));
+
+                Assert.False(response.HasError, response.ErrorMessage);
+                Assert.Equal(string.Empty, plugin.SerialNumber);
+            }
+            finally
+            {
+                fixture.Pad.AnswersVersionAndSerialNumberWithEOT = false;
+            }
+        }
+
+        [Fact]
         public void InitReportsAPortThatIsNotListed()
         {
             using var plugin = new VerifonePinPadVx805();

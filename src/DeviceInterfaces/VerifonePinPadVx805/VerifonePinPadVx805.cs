@@ -814,7 +814,7 @@ namespace NORDETRA.IO.Devices
 
             string[] strArray = null;
 
-            if (bRC)
+            if (bRC && buff != null)
             {
                 int ix = FindDelimiterInBuffer(buff, ETX);
                 string s = Vx805Msg.BytesToAsciiString(buff, 4, ix - 4);
@@ -942,7 +942,7 @@ namespace NORDETRA.IO.Devices
 
             bool bRC = SendMsgAndGetResponse(outMsg, 5000, ETX, ref buff);
 
-            if (bRC)
+            if (bRC && buff != null)
             {
                 int ix = FindDelimiterInBuffer(buff, ETX);
                 s = Vx805Msg.BytesToAsciiString(buff, 4, ix - 4);
