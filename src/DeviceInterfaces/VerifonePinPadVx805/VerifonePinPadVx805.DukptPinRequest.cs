@@ -57,7 +57,7 @@ namespace NORDETRA.IO.Devices
                     }
                     else
                     {
-                        readKSN = ksn.Substring(readKSN.Length - KeySerialNumberLength);
+                        readKSN = readKSN.Substring(readKSN.Length - KeySerialNumberLength);
                     }
                 }
 
