@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using NORDETRA.Enumerations;
 using NORDETRA.SharedInterfaces;
 using NORDETRA.Utilities;
@@ -33,6 +34,16 @@ namespace NORDETRA.IO.Devices.Tests
 
             Assert.True(pad.IsRunningLocally());
             Assert.Equal("", pad.TerminalServerClientName());
+
+            IntPtr clientName = Marshal.StringToHGlobalAnsi("BRANCH7");
+            try
+            {
+                Assert.Equal("BRANCH7", pad.GetStringFromLP(clientName));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(clientName);
+            }
         }
 
         [Fact]

@@ -263,7 +263,7 @@ namespace NORDETRA.IO.Devices
             }
         }
 
-        public String GetStringFromLP(int StrPtr)
+        public String GetStringFromLP(nint StrPtr)
         {
             byte b = 0;
             string strTempVal = null;
