@@ -364,7 +364,7 @@ namespace NORDETRA.IO.Devices
                                         if (Vx805Msg.VerifyLRC(buff, IBuff, Convert.ToByte(chkByte)) == true)
                                         {
                                             LogOrRaiseEvent("ACK");
-                                            pp.Write(new byte[] { 6 }, 0, 1); // ACK
+                                            pp.Write(new byte[] { ACK }, 0, 1);
 
                                             outBuff = new byte[IBuff + 1];
                                             Array.Copy(buff, outBuff, IBuff + 1);
@@ -375,12 +375,12 @@ namespace NORDETRA.IO.Devices
                                             invalidLRC++;
                                             if (invalidLRC > 3)
                                             {
-                                                pp.Write(new byte[] { 4 }, 0, 1); // EOT
+                                                pp.Write(new byte[] { EOT }, 0, 1);
                                                 LogOrRaiseEvent("EOT");
                                             }
                                             else
                                             {
-                                                pp.Write(new byte[] { 0x15 }, 0, 1); // NAK
+                                                pp.Write(new byte[] { NAK }, 0, 1);
                                                 LogOrRaiseEvent("NAK msg lrc");
                                             }
                                             buffIndex = 0; // start taking data from the begining
@@ -782,11 +782,11 @@ namespace NORDETRA.IO.Devices
         public void SendCancelMsg()
         {
             LogOrRaiseEvent("Send Cancel");
-            Vx805Msg outMsg = new Vx805Msg(0x02);   // STX "72" ETX
+            Vx805Msg outMsg = new Vx805Msg(STX);   // STX "72" ETX
             Vx805Msg msg = outMsg;
 
             msg.Append("72");
-            msg.Append((byte)0x03);
+            msg.Append(ETX);
             SendMsg(outMsg);
         }
 
@@ -804,11 +804,11 @@ namespace NORDETRA.IO.Devices
         private bool GetVersionInfo()
         {
             LogOrRaiseEvent("Get Version Info");
-            Vx805Msg outMsg = new Vx805Msg(0x02);   // STX "M01" ETX
+            Vx805Msg outMsg = new Vx805Msg(STX);   // STX "M01" ETX
             Vx805Msg msg = outMsg;
 
             msg.Append("M01");      // M01 = get version info, M33 = get state, M34 = get transaction info
-            msg.Append((byte)0x03);
+            msg.Append(ETX);
             byte[] buff = null;
             bool bRC = SendMsgAndGetResponse(outMsg, 5000, ETX, ref buff);
 
@@ -852,7 +852,7 @@ namespace NORDETRA.IO.Devices
         public void SetZ8IdlePrompt(string msg1 = "", string msg2 = "", string msg3 = "", string msg4 = "")
         {
             LogOrRaiseEvent("Set Z8 Idle message");
-            Vx805Msg outMsg = new Vx805Msg(0x02);
+            Vx805Msg outMsg = new Vx805Msg(STX);
             Vx805Msg msg = outMsg;
 
             msg.Append("Z8");
@@ -863,7 +863,7 @@ namespace NORDETRA.IO.Devices
             msg.Append(msg3);
             msg.Append(FS);
             msg.Append(msg4);
-            msg.Append((byte)0x03);
+            msg.Append(ETX);
             byte[] buff = null;
             SendMsgAndGetResponse(outMsg, 5000, ETX, ref buff);
         }
@@ -930,13 +930,13 @@ namespace NORDETRA.IO.Devices
 
             LogOrRaiseEvent("Get Serial Number");
 
-            Vx805Msg outMsg = new Vx805Msg(0x02); // STX "S95" delimited by FS "10" ETX (LRC)
+            Vx805Msg outMsg = new Vx805Msg(STX); // STX "S95" delimited by FS "10" ETX (LRC)
             Vx805Msg msg = outMsg;
 
             msg.Append("S95");
             msg.Append(FS);
             msg.Append("10");
-            msg.Append((byte)0x03);
+            msg.Append(ETX);
             byte[] buff = null;
             string s;
 
