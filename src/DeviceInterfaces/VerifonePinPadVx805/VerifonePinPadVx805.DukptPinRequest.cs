@@ -40,10 +40,8 @@ namespace NORDETRA.IO.Devices
 				maxLength = 12;
 			}
 
-            bool bRC;
-
             bool bTimeout = false;
-            bRC = GetPin_Z62(timeoutSecs, PAN, minLength, maxLength, allowNullPin, message1, message2, processingMessage, ref pBuff, ref ebuff, ref bTimeout);
+            bool bRC = GetPin_Z62(timeoutSecs, PAN, minLength, maxLength, allowNullPin, message1, message2, processingMessage, ref pBuff, ref ebuff, ref bTimeout);
 
             if (bRC == true)
             {

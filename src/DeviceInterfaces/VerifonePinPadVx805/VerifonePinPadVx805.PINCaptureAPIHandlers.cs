@@ -96,8 +96,7 @@ namespace NORDETRA.IO.Devices
             }
             else
             {
-                string s = tempKey;
-                switch (s)
+                switch (tempKey)
                 {
                     case "Z6206":
                         retErr = LegacyEnumerations.PPC_ERROR.PPC_ERROR_TIME_OUT;

@@ -236,8 +236,7 @@ namespace NORDETRA.IO.Devices
                         pinPad.DiscardInBuffer();
                         try
                         {
-                            bool tryResult = SendDeviceConnectionTest();
-                            if (tryResult)
+                            if (SendDeviceConnectionTest())
                             {
                                 GetVersionInfo();
                                 SerialNumber = GetSN();
@@ -317,16 +316,11 @@ namespace NORDETRA.IO.Devices
 
         private bool GetResponse(int timeoutMS, byte endChar, ref byte[] outBuff, bool redactMsg = false)
         {
-            bool tempGetResponse = false;
-
-            tempGetResponse = false;
-
-            byte[] buff = null;
-            buff = new byte[256];
+            byte[] buff = new byte[256];
             int buffIndex = 0;
             int invalidLRC = 0;
 
-            DateTime timeoutDT = System.DateTime.Now.AddMilliseconds((double)timeoutMS);
+            DateTime timeoutDT = System.DateTime.Now.AddMilliseconds(timeoutMS);
 
             int numBytes;
             int IBuff;
@@ -359,9 +353,9 @@ namespace NORDETRA.IO.Devices
                                             buff[IBuff + 1] = notUsed;
                                         }
 
-                                        int chkByte = buff[IBuff + 1];
+                                        byte chkByte = buff[IBuff + 1];
 
-                                        if (Vx805Msg.VerifyLRC(buff, IBuff, Convert.ToByte(chkByte)) == true)
+                                        if (Vx805Msg.VerifyLRC(buff, IBuff, chkByte) == true)
                                         {
                                             LogOrRaiseEvent("ACK");
                                             pp.Write(new byte[] { ACK }, 0, 1);
@@ -433,7 +427,7 @@ namespace NORDETRA.IO.Devices
                     outBuff = null;
                 }
             }
-            return tempGetResponse;
+            return false;
         }
 
         private bool SendMsg(Vx805Msg msg, bool GetTheResponse = false)
@@ -488,8 +482,6 @@ namespace NORDETRA.IO.Devices
                                 {
                                     System.Threading.Thread.Sleep(msDelay);
                                 }
-                                int BytesToRdInBuffer = localPP.BytesToRead;
-
                                 DateTime timeoutDT = System.DateTime.Now.AddMilliseconds(localPP.ReadTimeout);
                                 while (true)
                                 {
@@ -564,13 +556,9 @@ namespace NORDETRA.IO.Devices
         private bool SendMsgAndGetResponse(Vx805Msg msg, int timeoutMS, byte endChar, ref byte[] outBuff)
         {
             // SendMsg(). If SendMsg was succcess it waits for the response
-            bool tempSendMsgAndGetResponse = false;
-
             try
             {
-                tempSendMsgAndGetResponse = SendMsg(msg, true);
-
-                if (tempSendMsgAndGetResponse)
+                if (SendMsg(msg, true))
                 {
                     return GetResponse(timeoutMS, endChar, ref outBuff, msg.RedactMsg);
                 }
@@ -581,7 +569,7 @@ namespace NORDETRA.IO.Devices
                 MsgInProcess?.Invoke(bMsgInProcess);
             }
 
-            return tempSendMsgAndGetResponse;
+            return false;
         }//end of "SendMsgAndGetResponse"
 
         private void closeTheSerialPort()
@@ -592,8 +580,6 @@ namespace NORDETRA.IO.Devices
         //              Function "ClosePort"
         public bool ClosePort()
         {
-            bool ClosePort = false;
-
             try
             {
                 string m;
@@ -650,14 +636,12 @@ namespace NORDETRA.IO.Devices
                         pp = null;
                     }
                 }
-                ClosePort = true;
+                return true;
             }
             catch (Exception)
             {
-                ClosePort = false;
+                return false;
             }
-
-            return ClosePort;
         }
 
         internal void LogOrRaiseEvent(string msg, LogSeverity Severity = LogSeverity.INFORMATION)
@@ -692,8 +676,7 @@ namespace NORDETRA.IO.Devices
         {
             LogOrRaiseEvent("Z62 Accept and Encrypt PIN with custom prompts");
             //                                      delimited by STX
-            Vx805Msg outMsg = new Vx805Msg(STX);
-            Vx805Msg msg = outMsg;
+            Vx805Msg msg = new Vx805Msg(STX);
 
             msg.Append("Z62.");
             msg.Append(accountNbr);
@@ -711,7 +694,7 @@ namespace NORDETRA.IO.Devices
 
             byte[] buff = null;
 
-            bool bRC = SendMsgAndGetResponse(outMsg, timeoutSecs * 1000, ETX, ref buff);
+            bool bRC = SendMsgAndGetResponse(msg, timeoutSecs * 1000, ETX, ref buff);
 
             if (bRC && buff != null)
             {
@@ -782,35 +765,32 @@ namespace NORDETRA.IO.Devices
         public void SendCancelMsg()
         {
             LogOrRaiseEvent("Send Cancel");
-            Vx805Msg outMsg = new Vx805Msg(STX);   // STX "72" ETX
-            Vx805Msg msg = outMsg;
+            Vx805Msg msg = new Vx805Msg(STX);   // STX "72" ETX
 
             msg.Append("72");
             msg.Append(ETX);
-            SendMsg(outMsg);
+            SendMsg(msg);
         }
 
         private bool SendDeviceConnectionTest()
         {
             LogOrRaiseEvent("Send Device connection test");
-            Vx805Msg outMsg = new Vx805Msg(SI); // SI
-            Vx805Msg msg = outMsg;
+            Vx805Msg msg = new Vx805Msg(SI); // SI
 
             msg.Append("11");
             msg.Append(SO);
-            return SendMsg(outMsg);
+            return SendMsg(msg);
         }
 
         private bool GetVersionInfo()
         {
             LogOrRaiseEvent("Get Version Info");
-            Vx805Msg outMsg = new Vx805Msg(STX);   // STX "M01" ETX
-            Vx805Msg msg = outMsg;
+            Vx805Msg msg = new Vx805Msg(STX);   // STX "M01" ETX
 
             msg.Append("M01");      // M01 = get version info, M33 = get state, M34 = get transaction info
             msg.Append(ETX);
             byte[] buff = null;
-            bool bRC = SendMsgAndGetResponse(outMsg, 5000, ETX, ref buff);
+            bool bRC = SendMsgAndGetResponse(msg, 5000, ETX, ref buff);
 
             string[] strArray = null;
 
@@ -828,20 +808,18 @@ namespace NORDETRA.IO.Devices
 
         private int FindDelimiterInBuffer(byte[] Buff, byte delim)
         {
-            int l = 0;
-
             // set ix to value which indicates item not found in the array
-            l = -1;
+            int ix = -1;
             for (int ixx = 0; ixx <= Buff.Length - 1; ixx++)
             {
                 if (Buff[ixx] == delim)
                 {
-                    l = ixx;
+                    ix = ixx;
                     break;
                 }
             }
 
-            return l;
+            return ix;
         }
 
         public void SetZ8IdlePromptDefaultValues()
@@ -852,8 +830,7 @@ namespace NORDETRA.IO.Devices
         public void SetZ8IdlePrompt(string msg1 = "", string msg2 = "", string msg3 = "", string msg4 = "")
         {
             LogOrRaiseEvent("Set Z8 Idle message");
-            Vx805Msg outMsg = new Vx805Msg(STX);
-            Vx805Msg msg = outMsg;
+            Vx805Msg msg = new Vx805Msg(STX);
 
             msg.Append("Z8");
             msg.Append(msg1);
@@ -865,7 +842,7 @@ namespace NORDETRA.IO.Devices
             msg.Append(msg4);
             msg.Append(ETX);
             byte[] buff = null;
-            SendMsgAndGetResponse(outMsg, 5000, ETX, ref buff);
+            SendMsgAndGetResponse(msg, 5000, ETX, ref buff);
         }
 
         /// <summary>
@@ -883,8 +860,7 @@ namespace NORDETRA.IO.Devices
 
             LogOrRaiseEvent("Store Timer Values");
 
-            Vx805Msg outMsg = new Vx805Msg(STX);
-            Vx805Msg msg = outMsg;
+            Vx805Msg msg = new Vx805Msg(STX);
             msg.Append("S07");
 
             if (PromptTimeout < 0)
@@ -908,7 +884,7 @@ namespace NORDETRA.IO.Devices
             msg.Append(BalanceTimeout.ToString("00"));
             msg.Append(ETX);
 
-            bool response = SendMsg(outMsg);
+            bool response = SendMsg(msg);
 
             // changes to the timers shouldn't happen super frequently.
             // we send the new value.
@@ -922,16 +898,14 @@ namespace NORDETRA.IO.Devices
 
         public string GetSN()
         {
-            string SN = null;
-            SN = string.Empty;
+            string SN = string.Empty;
 
             string[] strArray = null;
             char[] charSeparators = null;
 
             LogOrRaiseEvent("Get Serial Number");
 
-            Vx805Msg outMsg = new Vx805Msg(STX); // STX "S95" delimited by FS "10" ETX (LRC)
-            Vx805Msg msg = outMsg;
+            Vx805Msg msg = new Vx805Msg(STX); // STX "S95" delimited by FS "10" ETX (LRC)
 
             msg.Append("S95");
             msg.Append(FS);
@@ -940,7 +914,7 @@ namespace NORDETRA.IO.Devices
             byte[] buff = null;
             string s;
 
-            bool bRC = SendMsgAndGetResponse(outMsg, 5000, ETX, ref buff);
+            bool bRC = SendMsgAndGetResponse(msg, 5000, ETX, ref buff);
 
             if (bRC && buff != null)
             {
@@ -975,8 +949,7 @@ namespace NORDETRA.IO.Devices
         }
         public string DetectCOMPort(ref bool PINPadFound)
         {
-            string Port;
-            Port = string.Empty;
+            string Port = string.Empty;
 
             string[] theCOMPortnames = SerialPort.GetPortNames();
 
@@ -996,8 +969,7 @@ namespace NORDETRA.IO.Devices
         public override bool ConnectToCOMPort(ref string ComPort)
         {
 
-            bool ErrorCode = false;
-            ErrorCode = OpenPort(ComPort);
+            bool ErrorCode = OpenPort(ComPort);
             if (ErrorCode)
                 ComPort = LastKnownGoodCOMPort;
 

@@ -69,10 +69,8 @@ namespace NORDETRA.IO.Devices
         /// <param name="ms">milliseconds to wait for check (ms)</param>
         internal void CheckPortWait(int ms)
         {
-            DateTime dtNow = DateTime.MinValue;
-            DateTime dtCheckTime = DateTime.MinValue;
-            dtNow = DateTime.Now;
-            dtCheckTime = dtNow.AddMilliseconds(ms);
+            DateTime dtNow = DateTime.Now;
+            DateTime dtCheckTime = dtNow.AddMilliseconds(ms);
 
             while ((dtNow < dtCheckTime) & (!this.PPFound))
             {
@@ -204,32 +202,29 @@ namespace NORDETRA.IO.Devices
         public String TerminalServerClientName()
         {
 
-            String TerminalServerClientName = null;
+            String clientName = "";
             bool RetVal = false;
             uint byteCount = 0;
-            IntPtr buf;
-            buf = System.IntPtr.Zero;
-
-            TerminalServerClientName = "";
+            IntPtr buf = IntPtr.Zero;
 
             if (IsRunningLocally())
             {
-                return TerminalServerClientName;
+                return clientName;
             }
 
             RetVal = WTSQuerySessionInformation(WTS_CURRENT_SERVER_HANDLE, WTS_CURRENT_SESSION, WTS_INFO_CLASS.WTSClientName, ref buf, ref byteCount);
 
-            if (Convert.ToBoolean(RetVal))
+            if (RetVal)
             {
-                TerminalServerClientName = Marshal.PtrToStringAnsi(buf) ?? ""; // we now have buf. Need to pass it to a proper string type
+                clientName = Marshal.PtrToStringAnsi(buf) ?? ""; // we now have buf. Need to pass it to a proper string type
                 WTSFreeMemory(buf); // free the memory
             }
-            return TerminalServerClientName;
+            return clientName;
         }
 
         public bool IsRunningLocally()
         {
-            IntPtr pBuffer = (IntPtr)System.IntPtr.Zero;
+            IntPtr pBuffer = IntPtr.Zero;
             uint byteCount = 0;
             int ipSessionID = 0;
 
@@ -247,7 +242,7 @@ namespace NORDETRA.IO.Devices
             finally
             {
                 WTSFreeMemory(pBuffer);
-                pBuffer = (IntPtr)System.IntPtr.Zero;
+                pBuffer = IntPtr.Zero;
             }
 
             var activeSessionId = WTSGetActiveConsoleSessionId();
@@ -270,11 +265,9 @@ namespace NORDETRA.IO.Devices
             string strRetval = string.Empty;
             bool boolFinished = false;
 
-            boolFinished = false;
-
             do
             {
-                b = Marshal.ReadByte(new IntPtr(StrPtr));
+                b = Marshal.ReadByte(StrPtr);
                 if (b == 0)
                 {
                     boolFinished = true;
