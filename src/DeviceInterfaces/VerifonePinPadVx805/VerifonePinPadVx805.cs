@@ -168,7 +168,7 @@ namespace NORDETRA.IO.Devices
                     {
                         aPortName = LastKnownGoodCOMPort;
                         bPinPadFound = IsValidPort(aPortName);
-                        LogOrRaiseEvent($"{"VeriFone OpenPort - "}Using LastKnowGoodCOMPort {aPortName} ValidPort {bPinPadFound}.");
+                        LogOrRaiseEvent($"VeriFone OpenPort - Using LastKnowGoodCOMPort {aPortName} ValidPort {bPinPadFound}.");
                     }
 
                     if (!bPinPadFound)
@@ -178,7 +178,7 @@ namespace NORDETRA.IO.Devices
                             aPortName = DetectCOMPort(ref PPFound);
                             if (aPortName == string.Empty)
                             {
-                                LogOrRaiseEvent($"{"VeriFone OpenPort - "}VeriFone PIN pad device is not detected on COM port configured as {aCOMPort}.", LogSeverity.ERROR);
+                                LogOrRaiseEvent($"VeriFone OpenPort - VeriFone PIN pad device is not detected on COM port configured as {aCOMPort}.", LogSeverity.ERROR);
                                 return false;
                             }
                             else
@@ -190,7 +190,7 @@ namespace NORDETRA.IO.Devices
                         {
                             if (!IsValidPort(aCOMPort))
                             {
-                                LogOrRaiseEvent($"{"VeriFone OpenPort - "}Configuration error. COM port {aCOMPort} is not a valid port.", LogSeverity.ERROR);
+                                LogOrRaiseEvent($"VeriFone OpenPort - Configuration error. COM port {aCOMPort} is not a valid port.", LogSeverity.ERROR);
                                 return false;
                             }
                             else
@@ -200,7 +200,7 @@ namespace NORDETRA.IO.Devices
                         }
                     }
 
-                    LogOrRaiseEvent($"{"VeriFone OpenPort - "}Port={aPortName}.");
+                    LogOrRaiseEvent($"VeriFone OpenPort - Port={aPortName}.");
 
                     if (pp == null)
                     {
@@ -212,10 +212,10 @@ namespace NORDETRA.IO.Devices
 
                     if (pp.IsOpen)
                     {
-                        LogOrRaiseEvent($"{"VeriFone OpenPort - "} Closing opened port={pp.PortName}.");
+                        LogOrRaiseEvent($"VeriFone OpenPort -  Closing opened port={pp.PortName}.");
 
                         this.closeTheSerialPort();
-                        LogOrRaiseEvent($"{"VeriFone OpenPort - "}Opened port now closed.");
+                        LogOrRaiseEvent("VeriFone OpenPort - Opened port now closed.");
                     }
                     #region loop through the possible baud rates.
                     pinPad.PortName = aPortName;
@@ -228,10 +228,10 @@ namespace NORDETRA.IO.Devices
                     for (baudRate trythisMuchBaud = startingIndex; trythisMuchBaud >= firstBaudRate; trythisMuchBaud--)
                     {
                         pinPad.BaudRate = GetBaudRate(trythisMuchBaud);
-                        LogOrRaiseEvent($"{"VeriFone OpenPort - "}opening port={pinPad.PortName} Baud={pinPad.BaudRate}");
+                        LogOrRaiseEvent($"VeriFone OpenPort - opening port={pinPad.PortName} Baud={pinPad.BaudRate}");
                         pinPad.Open();
 
-                        LogOrRaiseEvent($"{"VeriFone OpenPort - "}Port opened");
+                        LogOrRaiseEvent("VeriFone OpenPort - Port opened");
 
                         pinPad.DiscardInBuffer();
                         try
@@ -254,7 +254,7 @@ namespace NORDETRA.IO.Devices
 
                     if (pinPad.IsOpen)
                     {
-                        LogOrRaiseEvent($"{"VeriFone OpenPort - "}Connected to port={aPortName} Baud={pinPad.BaudRate}");
+                        LogOrRaiseEvent($"VeriFone OpenPort - Connected to port={aPortName} Baud={pinPad.BaudRate}");
                         this.SendCancelMsg();
                         SetZ8IdlePromptDefaultValues();
 
@@ -268,14 +268,14 @@ namespace NORDETRA.IO.Devices
                 catch (Exception ex)
                 {
                     var errMsg = Utilities.Exceptions.XlateExceptionMsgs(ex);
-                    LogOrRaiseEvent($"{"VeriFone OpenPort - "}Error" + Environment.NewLine + errMsg, LogSeverity.ERROR);
+                    LogOrRaiseEvent("VeriFone OpenPort - Error" + Environment.NewLine + errMsg, LogSeverity.ERROR);
 
                     if (pp.IsOpen)
                     {
-                        LogOrRaiseEvent($"{"VeriFone OpenPort - "}Ex - Closing opened port.", LogSeverity.ERROR);
+                        LogOrRaiseEvent("VeriFone OpenPort - Ex - Closing opened port.", LogSeverity.ERROR);
 
                         this.closeTheSerialPort();
-                        LogOrRaiseEvent($"{"VeriFone OpenPort - "}Ex - opened port now closed.", LogSeverity.ERROR);
+                        LogOrRaiseEvent("VeriFone OpenPort - Ex - opened port now closed.", LogSeverity.ERROR);
                     }
 
                     if (!string.IsNullOrEmpty(LastKnownGoodCOMPort))
@@ -583,7 +583,7 @@ namespace NORDETRA.IO.Devices
             try
             {
                 string m;
-                LogOrRaiseEvent($"{"VeriFone ClosePort - "}ClosePort");
+                LogOrRaiseEvent("VeriFone ClosePort - ClosePort");
                 if (pp != null)
                 {
                     try
@@ -618,13 +618,13 @@ namespace NORDETRA.IO.Devices
                             m = "SerialPort is nothing.";
                         }
 
-                        LogOrRaiseEvent($"{"VeriFone ClosePort - "}{m}");
+                        LogOrRaiseEvent($"VeriFone ClosePort - {m}");
                     }
                     catch (Exception)
                     {
                         m = "Exception";
 
-                        LogOrRaiseEvent($"{"VeriFone ClosePort - "}{m}", LogSeverity.ERROR);
+                        LogOrRaiseEvent($"VeriFone ClosePort - {m}", LogSeverity.ERROR);
                     }
                     if (pp != null)
                     {
