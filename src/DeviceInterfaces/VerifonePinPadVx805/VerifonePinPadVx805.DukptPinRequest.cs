@@ -6,7 +6,7 @@ namespace NORDETRA.IO.Devices
 {
     public partial class VerifonePinPadVx805 : PinPadBase
     {
-        #region DUPT METHODS
+        #region DUKPT METHODS
 
         // Requests a PIN
         internal void DukptPinRequest(ref string pin, ref string ksn, int timeoutSecs, string PAN, int minLength, int maxLength, bool allowNullPin, string message1, string message2, string processingMessage = "Processing")
@@ -15,8 +15,8 @@ namespace NORDETRA.IO.Devices
 			string readKSN = string.Empty;
             SendCancelMsg();
 
-            byte[] ebuff = null;
-			byte[] pBuff = null;
+            byte[] pinBlockBuff = null;
+			byte[] ksnBuff = null;
 
             if (minLength == 0)
 			{
@@ -41,11 +41,11 @@ namespace NORDETRA.IO.Devices
 			}
 
             bool bTimeout = false;
-            bool bRC = GetPin_Z62(timeoutSecs, PAN, minLength, maxLength, allowNullPin, message1, message2, processingMessage, ref pBuff, ref ebuff, ref bTimeout);
+            bool bRC = GetPin_Z62(timeoutSecs, PAN, minLength, maxLength, allowNullPin, message1, message2, processingMessage, ref ksnBuff, ref pinBlockBuff, ref bTimeout);
 
             if (bRC == true)
             {
-                readKSN = Vx805Msg.BytesToAsciiString(pBuff, 0, pBuff.Length);
+                readKSN = Vx805Msg.BytesToAsciiString(ksnBuff, 0, ksnBuff.Length);
 
                 if (readKSN.Length != KeySerialNumberLength)
                 {
@@ -59,11 +59,11 @@ namespace NORDETRA.IO.Devices
                     }
                 }
 
-                readPin = Vx805Msg.BytesToAsciiString(ebuff, 0, ebuff.Length);
+                readPin = Vx805Msg.BytesToAsciiString(pinBlockBuff, 0, pinBlockBuff.Length);
             }
-			else if (pBuff != null && pBuff.Length > 0)
+			else if (ksnBuff != null && ksnBuff.Length > 0)
 			{
-                readKSN = Vx805Msg.BytesToAsciiString(pBuff, 0, pBuff.Length);
+                readKSN = Vx805Msg.BytesToAsciiString(ksnBuff, 0, ksnBuff.Length);
             }
             SendCancelMsg();
             SetZ8IdlePromptDefaultValues();

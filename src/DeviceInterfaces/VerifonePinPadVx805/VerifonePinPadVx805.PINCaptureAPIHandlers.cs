@@ -46,7 +46,7 @@ namespace NORDETRA.IO.Devices
 
 			IPINCaptureResponse response = null;
 
-            string skn1, skn2 = string.Empty;
+            string message1, message2 = string.Empty;
             string promptID = "Processing";
 
             if (!OpenPort(COMPort))
@@ -58,20 +58,20 @@ namespace NORDETRA.IO.Devices
             if (Prompt.Length > 32)
             {
                 //Split Plugin prompt in to two parts for DCCI.
-                skn1 = Prompt.Substring(0, KeySerialNumberLength);
-                skn2 = Prompt.Substring(KeySerialNumberLength, KeySerialNumberLength);
+                message1 = Prompt.Substring(0, KeySerialNumberLength);
+                message2 = Prompt.Substring(KeySerialNumberLength, KeySerialNumberLength);
             }
             else
             {
                 if (Prompt.Length > KeySerialNumberLength)
                 {
-                    skn1 = Prompt.Substring(0, KeySerialNumberLength);
-                    skn2 = Prompt.Substring(KeySerialNumberLength);
+                    message1 = Prompt.Substring(0, KeySerialNumberLength);
+                    message2 = Prompt.Substring(KeySerialNumberLength);
                 }
                 else
                 {
-                    skn1 = Prompt;
-                    skn2 = string.Empty;
+                    message1 = Prompt;
+                    message2 = string.Empty;
                 }
             }
 
@@ -87,7 +87,7 @@ namespace NORDETRA.IO.Devices
             bool bFail = true;
 
             DukptPinRequest(ref tempPIN, ref tempKey, captureRequest.CaptureTimeout, captureRequest.PAN, captureRequest.MinPINLength, captureRequest.MaxPINLength, true
-                , skn1, skn2, promptID);
+                , message1, message2, promptID);
             dt = System.DateTime.Now;
             if (tempPIN != string.Empty)
             {

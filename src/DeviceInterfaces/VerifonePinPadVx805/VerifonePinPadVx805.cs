@@ -324,7 +324,7 @@ namespace NORDETRA.IO.Devices
 
             int numBytes;
             int IBuff;
-            byte notUsed;
+            byte lrcByte;
 
             if (pp != null)
             {
@@ -349,8 +349,8 @@ namespace NORDETRA.IO.Devices
                                         // wait for it
                                         if (IBuff == buffIndex + numBytes - 1)
                                         {
-                                            notUsed = Convert.ToByte(pp.ReadByte());
-                                            buff[IBuff + 1] = notUsed;
+                                            lrcByte = Convert.ToByte(pp.ReadByte());
+                                            buff[IBuff + 1] = lrcByte;
                                         }
 
                                         byte chkByte = buff[IBuff + 1];
@@ -969,11 +969,11 @@ namespace NORDETRA.IO.Devices
         public override bool ConnectToCOMPort(ref string ComPort)
         {
 
-            bool ErrorCode = OpenPort(ComPort);
-            if (ErrorCode)
+            bool connected = OpenPort(ComPort);
+            if (connected)
                 ComPort = LastKnownGoodCOMPort;
 
-            return ErrorCode;
+            return connected;
         }
     }
 }

@@ -101,9 +101,9 @@ namespace NORDETRA.IO.Devices
                 }
             }//end of "AppendString"
 
-            public void Append(Int32 NewText)
+            public void Append(Int32 NewValue)
             {
-                byte[] TempArray = ascii.GetBytes(NewText.ToString());
+                byte[] TempArray = ascii.GetBytes(NewValue.ToString());
                 if (TempArray != null)
                 {
                     this.Append(TempArray);
